@@ -163,7 +163,7 @@ namespace Lanteno.Link2QuotesActPlugin
         {
             try
             {
-                var cbb = new CommandBarButton(btnText, btnText, null, cmdStr, null,
+                var cbb = new CommandBarButton(btnText, btnToolTip, null, cmdStr, null,
                     null);
                 cbb.DisplayStyle = CommandBarControl.ItemDisplayStyle.ImageAndText;
                 cbb.Text = btnText;

@@ -129,6 +129,7 @@ namespace Lanteno.Link2QuotesActPlugin.Tests
             {
                 var button = (CommandBarButton)Assert.Single(bar.ControlCollection);
                 Assert.Equal("Link2Quotes", button.Text);
+                Assert.Equal("Create a new quote", button.ToolTip);
             }
 
             Assert.Empty(customFrenchBar.ControlCollection);
