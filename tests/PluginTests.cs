@@ -73,6 +73,24 @@ namespace Lanteno.Link2QuotesActPlugin.Tests
             return dialogShown;
         }
 
+        // With nothing selected the bar's button shows a dialog; once a record is selected it opens pageUrl + its id.
+        private static void ClickOpensPageOfSelectedElseAsks(string barName, string viewName, string pageUrl,
+            Action<ApplicationState, Guid> select)
+        {
+            var actApp = LoadPlugin(new CommandBar(barName, CommandBarType.ToolBar, false));
+            actApp.Logon();
+            actApp.LoadView(viewName);
+            var button = Buttons(actApp, barName)[0];
+
+            Assert.True(ClickShowsDialog(actApp, button));
+
+            var id = Guid.NewGuid();
+            var mark = ServePage(pageUrl + id);
+            select(actApp.ApplicationState, id);
+            actApp.Click(button);
+            Assert.True(Opened(mark));
+        }
+
         [Fact]
         public void ContactDetailViewPutsCreateQuoteOnceOnTheContactToolbars()
         {
@@ -96,18 +114,9 @@ namespace Lanteno.Link2QuotesActPlugin.Tests
         [Fact]
         public void CreateQuoteOpensThePageOfTheSelectedContactElseAsksForOne()
         {
-            var actApp = LoadPlugin(new CommandBar(ContactBar, CommandBarType.ToolBar, false));
-            actApp.Logon();
-            actApp.LoadView("Act.UI.IContactDetailView");
-            var button = Buttons(actApp, ContactBar)[0];
-
-            Assert.True(ClickShowsDialog(actApp, button));
-
-            var contact = new Contact(Guid.NewGuid());
-            var mark = ServePage("https://app.quotes-portal.example/Quotes/Quotes/CreateFromContact/" + contact.ID);
-            actApp.ApplicationState.CurrentContact = contact;
-            actApp.Click(button);
-            Assert.True(Opened(mark));
+            ClickOpensPageOfSelectedElseAsks(ContactBar, "Act.UI.IContactDetailView",
+                "https://app.quotes-portal.example/Quotes/Quotes/CreateFromContact/",
+                (state, id) => state.CurrentContact = new Contact(id));
         }
 
         [Fact]
@@ -139,18 +148,9 @@ namespace Lanteno.Link2QuotesActPlugin.Tests
         [Fact]
         public void Link2QuotesOpensThePageOfTheSelectedOpportunityElseAsksForOne()
         {
-            var actApp = LoadPlugin(new CommandBar(OpportunityBar, CommandBarType.ToolBar, false));
-            actApp.Logon();
-            actApp.LoadView("Act.UI.IOpportunityDetailView");
-            var button = Buttons(actApp, OpportunityBar)[0];
-
-            Assert.True(ClickShowsDialog(actApp, button));
-
-            var opportunity = new Opportunity(Guid.NewGuid());
-            var mark = ServePage("https://app.quotes-portal.example/Quotes/ManageNexusQuote/" + opportunity.ID);
-            actApp.ApplicationState.CurrentOpportunity = opportunity;
-            actApp.Click(button);
-            Assert.True(Opened(mark));
+            ClickOpensPageOfSelectedElseAsks(OpportunityBar, "Act.UI.IOpportunityDetailView",
+                "https://app.quotes-portal.example/Quotes/ManageNexusQuote/",
+                (state, id) => state.CurrentOpportunity = new Opportunity(id));
         }
     }
 }
