@@ -30,8 +30,8 @@ namespace Lanteno.Link2QuotesActPlugin
             try
             {
                 ContactToolbarLoaded = false;
-                // The handler is attached on every logon, and the loaded flags are reset, so
-                // buttons are re-added for the new session.
+                // The handler is attached on every logon (and detached before logoff), and the loaded
+                // flags are reset, so buttons are re-added for the new session.
                 _actApp.ViewLoaded += AddBtnOnViewLoad;
                 IsOpportunityViewIconsLoaded = false;
             }
@@ -45,6 +45,7 @@ namespace Lanteno.Link2QuotesActPlugin
 
         private void BeforeLogoff(object Sender, EventArgs e)
         {
+            _actApp.ViewLoaded -= AddBtnOnViewLoad;
         }
 
         private void AddBtnOnViewLoad(object sender, ViewEventArgs e)
@@ -65,6 +66,7 @@ namespace Lanteno.Link2QuotesActPlugin
                 {
                     AddToolbarButton(Act4QuoteStart_Click, "Link2Quotes", "Create a new quote", "L2Q_Opportunity_Quote",
                         "Opportunity Detail Toolbar", null);
+                    IsOpportunityViewIconsLoaded = true;
                     _actApp.RefreshLoadedViews();
                     _actApp.RefreshLoadedViews();
                 }
@@ -118,9 +120,9 @@ namespace Lanteno.Link2QuotesActPlugin
                         // stacking copies.
                         for (var j = 0; j < pCommandBar.ControlCollection.Count; j++)
                         {
-                            if (pCommandBar.ControlCollection[j].Command.Equals(strCmd))
+                            if (strCmd.Equals(pCommandBar.ControlCollection[j].Command))
                             {
-                                pCommandBar.ControlCollection.RemoveAt(j);
+                                pCommandBar.ControlCollection.RemoveAt(j--);
                             }
                         }
 

@@ -23,6 +23,8 @@ namespace Lanteno.Link2QuotesActPlugin.Tests
         {
             var actApp = new ActApplication();
             actApp.Explorer.CommandBarCollection.AddRange(bars);
+            var loads = 0;
+            actApp.ViewLoaded += (sender, e) => Assert.True(++loads < 10, "Views are loaded again without end");
             new Link2QuotesPlugin().OnLoad(actApp);
             return actApp;
         }

@@ -82,9 +82,10 @@ namespace Act.UI
             _commands.Remove(commandId);
         }
 
-        // Nothing is drawn here, so there is nothing to refresh; views are not loaded again.
+        // Refreshing loads the current view again.
         public void RefreshLoadedViews()
         {
+            ViewLoaded?.Invoke(this, new ViewEventArgs());
         }
 
         public void Logon()
