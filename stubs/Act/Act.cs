@@ -85,7 +85,7 @@ namespace Act.UI
         // Refreshing loads the current view again.
         public void RefreshLoadedViews()
         {
-            ViewLoaded?.Invoke(this, new ViewEventArgs());
+            LoadView(CurrentViewName);
         }
 
         public void Logon()
