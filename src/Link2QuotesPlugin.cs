@@ -25,7 +25,7 @@ namespace Lanteno.Link2QuotesActPlugin
 
         public bool IsOpportunityViewIconsLoaded { get; private set; }
 
-        private void AfterLogon(object Sender, EventArgs e)
+        private void AfterLogon(object sender, EventArgs e)
         {
             try
             {
@@ -43,7 +43,7 @@ namespace Lanteno.Link2QuotesActPlugin
             }
         }
 
-        private void BeforeLogoff(object Sender, EventArgs e)
+        private void BeforeLogoff(object sender, EventArgs e)
         {
             _actApp.ViewLoaded -= AddBtnOnViewLoad;
         }
