@@ -194,11 +194,11 @@ namespace Lanteno.Link2QuotesActPlugin
                         }
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
