@@ -103,12 +103,11 @@ namespace Lanteno.Link2QuotesActPlugin
             cbb.Icon = icon;
             cbb.DisplayStyle = CommandBarControl.ItemDisplayStyle.TextOnly;
 
-            CommandBar pCommandBar;
             try
             {
                 for (var i = 0; i < _actApp.Explorer.CommandBarCollection.Count; ++i)
                 {
-                    pCommandBar = _actApp.Explorer.CommandBarCollection[i];
+                    var pCommandBar = _actApp.Explorer.CommandBarCollection[i];
 
                     // The bar is matched by its English name or its French localized name, so the
                     // button appears in both UI languages.
@@ -175,7 +174,7 @@ namespace Lanteno.Link2QuotesActPlugin
                 _actApp.RegisterCommand(cmdStr, handler);
                 try
                 {
-                    for (var i = 0; i <= _actApp.Explorer.CommandBarCollection.Count - 1; i++)
+                    for (var i = 0; i < _actApp.Explorer.CommandBarCollection.Count; i++)
                     {
                         var cmdBar = _actApp.Explorer.CommandBarCollection[i];
                         // Because && binds tighter than ||, the French name matches only a
@@ -187,9 +186,9 @@ namespace Lanteno.Link2QuotesActPlugin
                         {
                             // The Contains check on the command id keeps a second view load from
                             // adding the button twice to the same bar.
-                            if (!_actApp.Explorer.CommandBarCollection[i].ControlCollection.Contains(cbb.Command))
+                            if (!cmdBar.ControlCollection.Contains(cbb.Command))
                             {
-                                _actApp.Explorer.CommandBarCollection[i].ControlCollection.Add(cbb);
+                                cmdBar.ControlCollection.Add(cbb);
                             }
                         }
                     }
