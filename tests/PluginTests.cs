@@ -8,7 +8,6 @@ using Act.Framework.Contacts;
 using Act.Framework.Opportunities;
 using Act.UI;
 using Act.UI.Core;
-using Lanteno.Link2QuotesActPlugin;
 using Xunit;
 
 namespace Lanteno.Link2QuotesActPlugin.Tests
